@@ -1,0 +1,7 @@
+namespace TMC {
+    /// <summary>
+    /// Empty class with no members.
+    /// </summary>
+    class ETC {
+    }
+}
