@@ -272,11 +272,10 @@ namespace TMC
             }
 
             //途中出力（同名ファイルがあれば上書きしてしまうので注意）
-            FileStream outfn;
             try
             {
                 // FileMode.Create replaces any existing file of the same name.
-                outfn = new FileStream(FileName + ".bin", FileMode.Create, FileAccess.Write);
+                using FileStream outfn = new FileStream(FileName + ".bin", FileMode.Create, FileAccess.Write);
                 // Only bytes up to place are written, not the whole buffer.
                 for (int i = 0; i < place; i++)
                 {
