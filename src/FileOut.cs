@@ -24,7 +24,7 @@ namespace TMC
         public static bool FileOutput(string FileName)
         {
             //ＦＭ音源用データのタイプ変換用配列
-            int[] CH = { 0, 2, 1, 3 };
+            int[] SlotOrder = { 0, 2, 1, 3 };
 
             // Channel data starts at 48 because bytes 0 to 47 are the header: two-byte channel
             // offsets from 0, and section pointers at 0x28 to 0x2F.
@@ -122,16 +122,16 @@ namespace TMC
                             gObj[place++] = (byte)((Program.gFMTone[j].FB << 3) | Program.gFMTone[j].AL);
                             gObj[place++] = (byte)Program.gFMTone[j].OpFlag;
 
-                            // CH reorders slots 0,2,1,3, so the second byte in each group comes
-                            // from slot 2.
-                            for (int k = 0; k < 4; k++) gObj[place++] = (byte)((Program.gFMTone[j].Slot[CH[k]].DT << 4) | Program.gFMTone[j].Slot[CH[k]].ML);
-                            for (int k = 0; k < 4; k++) gObj[place++] = (byte)Program.gFMTone[j].Slot[CH[k]].TL;
-                            for (int k = 0; k < 4; k++) gObj[place++] = (byte)((Program.gFMTone[j].Slot[CH[k]].KS << 6) | Program.gFMTone[j].Slot[CH[k]].AR);
+                            // SlotOrder reorders slots 0,2,1,3, so the second byte in each group
+                            // comes from slot 2.
+                            for (int k = 0; k < 4; k++) gObj[place++] = (byte)((Program.gFMTone[j].Slot[SlotOrder[k]].DT << 4) | Program.gFMTone[j].Slot[SlotOrder[k]].ML);
+                            for (int k = 0; k < 4; k++) gObj[place++] = (byte)Program.gFMTone[j].Slot[SlotOrder[k]].TL;
+                            for (int k = 0; k < 4; k++) gObj[place++] = (byte)((Program.gFMTone[j].Slot[SlotOrder[k]].KS << 6) | Program.gFMTone[j].Slot[SlotOrder[k]].AR);
                             // AME is packed into bit 7 of the DR byte.
-                            for (int k = 0; k < 4; k++) gObj[place++] = (byte)(Program.gFMTone[j].Slot[CH[k]].DR | (Program.gFMTone[j].Slot[CH[k]].AME * 0x80));//Ver.1.52Â→DRの上位bitにより修正
-                            for (int k = 0; k < 4; k++) gObj[place++] = (byte)Program.gFMTone[j].Slot[CH[k]].SR;
-                            for (int k = 0; k < 4; k++) gObj[place++] = (byte)((Program.gFMTone[j].Slot[CH[k]].SL << 4) | Program.gFMTone[j].Slot[CH[k]].RR);
-                            for (int k = 0; k < 4; k++) gObj[place++] = (byte)Program.gFMTone[j].Slot[CH[k]].SSGEG;
+                            for (int k = 0; k < 4; k++) gObj[place++] = (byte)(Program.gFMTone[j].Slot[SlotOrder[k]].DR | (Program.gFMTone[j].Slot[SlotOrder[k]].AME * 0x80));//Ver.1.52Â→DRの上位bitにより修正
+                            for (int k = 0; k < 4; k++) gObj[place++] = (byte)Program.gFMTone[j].Slot[SlotOrder[k]].SR;
+                            for (int k = 0; k < 4; k++) gObj[place++] = (byte)((Program.gFMTone[j].Slot[SlotOrder[k]].SL << 4) | Program.gFMTone[j].Slot[SlotOrder[k]].RR);
+                            for (int k = 0; k < 4; k++) gObj[place++] = (byte)Program.gFMTone[j].Slot[SlotOrder[k]].SSGEG;
 
                             //ＦＭ音色情報２Byte（Ver.1.46default仕様に変更し、設定は保留）
                             gObj[place++] = 0x00;
@@ -145,14 +145,14 @@ namespace TMC
                             gObj[place++] = (byte)((Program.gFMTone[j].FB << 3) | Program.gFMTone[j].AL);
                             gObj[place++] = (byte)Program.gFMTone[j].OpFlag;
 
-                            for (int k = 0; k < 4; k++) gObj[place++] = (byte)((Program.gFMTone[j].Slot[CH[k]].DT << 4) | Program.gFMTone[j].Slot[CH[k]].ML);
-                            for (int k = 0; k < 4; k++) gObj[place++] = (byte)Program.gFMTone[j].Slot[CH[k]].TL;
-                            for (int k = 0; k < 4; k++) gObj[place++] = (byte)((Program.gFMTone[j].Slot[CH[k]].KS << 6) | Program.gFMTone[j].Slot[CH[k]].AR);
-                            for (int k = 0; k < 4; k++) gObj[place++] = (byte)(Program.gFMTone[j].Slot[CH[k]].DR | (Program.gFMTone[j].Slot[CH[k]].AME * 0x80));//Ver.1.52Â→DRの上位bitにより修正
+                            for (int k = 0; k < 4; k++) gObj[place++] = (byte)((Program.gFMTone[j].Slot[SlotOrder[k]].DT << 4) | Program.gFMTone[j].Slot[SlotOrder[k]].ML);
+                            for (int k = 0; k < 4; k++) gObj[place++] = (byte)Program.gFMTone[j].Slot[SlotOrder[k]].TL;
+                            for (int k = 0; k < 4; k++) gObj[place++] = (byte)((Program.gFMTone[j].Slot[SlotOrder[k]].KS << 6) | Program.gFMTone[j].Slot[SlotOrder[k]].AR);
+                            for (int k = 0; k < 4; k++) gObj[place++] = (byte)(Program.gFMTone[j].Slot[SlotOrder[k]].DR | (Program.gFMTone[j].Slot[SlotOrder[k]].AME * 0x80));//Ver.1.52Â→DRの上位bitにより修正
                             // In OPM form SSGEG is shifted into bit 6 of the SR byte, and the
                             // SSG-EG row is zero.
-                            for (int k = 0; k < 4; k++) gObj[place++] = (byte)(Program.gFMTone[j].Slot[CH[k]].SR | (Program.gFMTone[j].Slot[CH[k]].SSGEG * 0x40));
-                            for (int k = 0; k < 4; k++) gObj[place++] = (byte)((Program.gFMTone[j].Slot[CH[k]].SL << 4) | Program.gFMTone[j].Slot[CH[k]].RR);
+                            for (int k = 0; k < 4; k++) gObj[place++] = (byte)(Program.gFMTone[j].Slot[SlotOrder[k]].SR | (Program.gFMTone[j].Slot[SlotOrder[k]].SSGEG * 0x40));
+                            for (int k = 0; k < 4; k++) gObj[place++] = (byte)((Program.gFMTone[j].Slot[SlotOrder[k]].SL << 4) | Program.gFMTone[j].Slot[SlotOrder[k]].RR);
                             for (int k = 0; k < 4; k++) gObj[place++] = 0;//OPMにSSGEGは無いので、０ｆｉｌｌ
 
                             //ＦＭ音色情報２Byte（Ver.1.46default仕様に変更し、設定は保留）
@@ -176,13 +176,13 @@ namespace TMC
                         gFM_ToneBin[cc++] = (byte)((Program.gFMTone[j].FB << 3) | Program.gFMTone[j].AL);
                         gFM_ToneBin[cc++] = (byte)Program.gFMTone[j].OpFlag;
 
-                        for (int k = 0; k < 4; k++) gFM_ToneBin[cc++] = (byte)((Program.gFMTone[j].Slot[CH[k]].DT << 4) | Program.gFMTone[j].Slot[CH[k]].ML);
-                        for (int k = 0; k < 4; k++) gFM_ToneBin[cc++] = (byte)Program.gFMTone[j].Slot[CH[k]].TL;
-                        for (int k = 0; k < 4; k++) gFM_ToneBin[cc++] = (byte)((Program.gFMTone[j].Slot[CH[k]].KS << 6) | Program.gFMTone[j].Slot[CH[k]].AR);
-                        for (int k = 0; k < 4; k++) gFM_ToneBin[cc++] = (byte)Program.gFMTone[j].Slot[CH[k]].DR;
-                        for (int k = 0; k < 4; k++) gFM_ToneBin[cc++] = (byte)Program.gFMTone[j].Slot[CH[k]].SR;
-                        for (int k = 0; k < 4; k++) gFM_ToneBin[cc++] = (byte)((Program.gFMTone[j].Slot[CH[k]].SL << 4) | Program.gFMTone[j].Slot[CH[k]].RR);
-                        for (int k = 0; k < 4; k++) gFM_ToneBin[cc++] = (byte)Program.gFMTone[j].Slot[CH[k]].SSGEG;
+                        for (int k = 0; k < 4; k++) gFM_ToneBin[cc++] = (byte)((Program.gFMTone[j].Slot[SlotOrder[k]].DT << 4) | Program.gFMTone[j].Slot[SlotOrder[k]].ML);
+                        for (int k = 0; k < 4; k++) gFM_ToneBin[cc++] = (byte)Program.gFMTone[j].Slot[SlotOrder[k]].TL;
+                        for (int k = 0; k < 4; k++) gFM_ToneBin[cc++] = (byte)((Program.gFMTone[j].Slot[SlotOrder[k]].KS << 6) | Program.gFMTone[j].Slot[SlotOrder[k]].AR);
+                        for (int k = 0; k < 4; k++) gFM_ToneBin[cc++] = (byte)Program.gFMTone[j].Slot[SlotOrder[k]].DR;
+                        for (int k = 0; k < 4; k++) gFM_ToneBin[cc++] = (byte)Program.gFMTone[j].Slot[SlotOrder[k]].SR;
+                        for (int k = 0; k < 4; k++) gFM_ToneBin[cc++] = (byte)((Program.gFMTone[j].Slot[SlotOrder[k]].SL << 4) | Program.gFMTone[j].Slot[SlotOrder[k]].RR);
+                        for (int k = 0; k < 4; k++) gFM_ToneBin[cc++] = (byte)Program.gFMTone[j].Slot[SlotOrder[k]].SSGEG;
 
                         //ＦＭ音色情報２Byte（Ver.1.46default仕様に変更し、設定は保留）
                         gFM_ToneBin[cc++] = 0x00;
