@@ -30,7 +30,7 @@ namespace TMC {
             hankanaStr += "                ";
             hankanaStr += "                ";
 
-            string s_katakana;
+            string s_thinline;
             string s_dakuon;
             string s_plosive;
             int tmpID = hankanaStr.IndexOf(s);
@@ -72,9 +72,9 @@ namespace TMC {
 
                 // Thin box-drawing characters reuse codes 17 to 27 of the heavy ones in the second
                 // row. For example '┴' gives 17, like '┻'.
-                s_katakana = "┴┬┤├┼│─┌┐└┘";
-                if (s_katakana.IndexOf(s) != -1) {
-                    hankana[0] = (byte)(17 + s_katakana.IndexOf(s));
+                s_thinline = "┴┬┤├┼│─┌┐└┘";
+                if (s_thinline.IndexOf(s) != -1) {
+                    hankana[0] = (byte)(17 + s_thinline.IndexOf(s));
                     return hankana;
                 }
 
