@@ -83,8 +83,7 @@ namespace TMC {
                 s_dakuon = "がぎぐげござじずぜぞだぢづでどばびぶべぼ";
                 if (s_dakuon.IndexOf(s) != -1) {
                     // This base string must stay aligned character for character with s_dakuon.
-                    char tmpS = "かきくけこさしすせそたちつてとはひふへほ"[s_dakuon.IndexOf(s)];
-                    s = tmpS.ToString();
+                    s = "かきくけこさしすせそたちつてとはひふへほ"[s_dakuon.IndexOf(s)].ToString();
                     hankanaNotation[0] = (byte)(hankanaStr.IndexOf(s));
                     hankanaNotation[1] = 222;
                     return hankanaNotation;
@@ -92,8 +91,7 @@ namespace TMC {
 
                 s_dakuon = "ガギグゲゴザジズゼゾダヂヅデドバビブベボ";
                 if (s_dakuon.IndexOf(s) != -1) {
-                    char tmpS = "カキクケコサシスセソタチツテトハヒフヘホ"[s_dakuon.IndexOf(s)];
-                    s = tmpS.ToString();
+                    s = "カキクケコサシスセソタチツテトハヒフヘホ"[s_dakuon.IndexOf(s)].ToString();
                     hankanaNotation[0] = (byte)(hankanaStr.IndexOf(s));
                     hankanaNotation[1] = 222;
                     return hankanaNotation;
@@ -102,8 +100,7 @@ namespace TMC {
                 // The same scheme with 223, the index of '゜'. For example 'ぱ' gives {234, 223}.
                 s_plosive = "ぱぴぷぺぽ";
                 if (s_plosive.IndexOf(s) != -1) {
-                    char tmpS = "はひふへほ"[s_plosive.IndexOf(s)];
-                    s = tmpS.ToString();
+                    s = "はひふへほ"[s_plosive.IndexOf(s)].ToString();
                     hankanaNotation[0] = (byte)(hankanaStr.IndexOf(s));
                     hankanaNotation[1] = 223;
                     return hankanaNotation;
@@ -111,8 +108,7 @@ namespace TMC {
 
                 s_plosive = "パピプペポ";
                 if (s_plosive.IndexOf(s) != -1) {
-                    char tmpS = "ハヒフヘホ"[s_plosive.IndexOf(s)];
-                    s = tmpS.ToString();
+                    s = "ハヒフヘホ"[s_plosive.IndexOf(s)].ToString();
                     hankanaNotation[0] = (byte)(hankanaStr.IndexOf(s));
                     hankanaNotation[1] = 223;
                     return hankanaNotation;
@@ -194,8 +190,7 @@ namespace TMC {
                     // The first byte is 127 plus the index divided by 256, so it ranges from 127
                     // to 130. The second byte is the low 8 bits. For example '愛' at 0 gives {127,
                     // 0}, and '憲' at 256 gives {128, 0}.
-                    int CodeNum = kanjiStr.IndexOf(s) >> 8;
-                    code[0] = (byte)(CodeNum + 127);
+                    code[0] = (byte)((kanjiStr.IndexOf(s) >> 8) + 127);
                     code[1] = (byte)(kanjiStr.IndexOf(s) & 255);
                     return code;
                 }
